@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Microsoft.Maui.Storage;
-using Google.Cloud.Firestore.V1;
 
 namespace PetRescueAPP
 {

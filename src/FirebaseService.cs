@@ -1,9 +1,7 @@
     using Google.Apis.Auth.OAuth2;
     using Google.Cloud.Firestore;
-    using Google.Cloud.Firestore.V1;
     using Microsoft.Maui.Devices.Sensors;
     using Microsoft.Maui.Storage;
-    using PetRescueAPP.Pages;
     using System;
     using System.Collections.Generic;
     using System.Linq;

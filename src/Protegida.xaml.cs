@@ -6,7 +6,6 @@ using Microsoft.Maui.Media;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.Maui.Storage;
-using Google.Cloud.Firestore.V1;
 
 namespace PetRescueAPP
 {

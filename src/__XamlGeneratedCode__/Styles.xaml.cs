@@ -5,7 +5,6 @@ using System.CodeDom.Compiler;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Controls.Xaml.Diagnostics;
 
-[XamlFilePath("Resources\\Styles\\Styles.xaml")]
 [XamlCompilation(XamlCompilationOptions.Compile)]
 [EditorBrowsable(EditorBrowsableState.Never)]
 public partial class Styles : global::Microsoft.Maui.Controls.ResourceDictionary

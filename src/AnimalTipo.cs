@@ -1,0 +1,8 @@
+namespace PetRescueAPP
+{
+    public class AnimalTipo
+    {
+        public int Id { get; set; }
+        public string Nome { get; set; }
+    }
+}
