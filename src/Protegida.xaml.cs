@@ -158,8 +158,8 @@ namespace PetRescueAPP
                 // Get input from user
                 var title = entryTitle.Text;
                 var description = entryDescription.Text;
-                var latitude = localizacao.Latitude;
-                var longitude = localizacao.Longitude;
+                var latitude = localizacao?.Latitude;
+                var longitude = localizacao?.Longitude;
 
                 if (string.IsNullOrEmpty(title) || string.IsNullOrEmpty(description))
                 {
