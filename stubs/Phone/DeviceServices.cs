@@ -32,8 +32,6 @@ internal sealed class DeviceServices : ISecureStorage, IFileSystem
     private void SetDefault(Type owner, string method, Type service) =>
         owner.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic, [service]).Invoke(null, [this]);
 
-    public IReadOnlyDictionary<string, string> SecureValues => _secure;
-
     public Task<string> GetAsync(string key) => Task.FromResult(_secure.GetValueOrDefault(key));
 
     public Task SetAsync(string key, string value)

@@ -1,7 +1,6 @@
-// Stand-in for the Android phone (stubs/Phone): the screen as text. The current page's title, then
-// in order its labels, entries and editors (by x:Name), picker, buttons and list rows (drawn through
-// the page's own item template and bindings), and its toolbar items.
-using System.Reflection;
+// Stand-in for the Android phone (stubs/Phone): the screen as text. The current page's title and
+// toolbar items, then in order its labels, entries and editors (by x:Name), picker, buttons and list
+// rows (drawn through the page's own item template and bindings).
 using System.Text;
 
 namespace PhoneStandIn;
@@ -17,16 +16,14 @@ internal static class ScreenText
         var screen = new StringBuilder($"== {page.GetType().Name}{(string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title)} ==\n");
         foreach (var item in page.ToolbarItems)
             screen.AppendLine($"  toolbar: {{{item.Text}}}");
-        var names = page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-            .Select(field => (field.Name, Value: field.GetValue(page))).ToList();
         foreach (var element in Elements(page))
         {
             string line = element switch
             {
                 Label label => "label: " + Text(label),
-                InputView input => $"{names.FirstOrDefault(name => name.Value == input).Name}: " +
+                InputView input => $"{input.StyleId}: " +
                                    (input is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text),
-                Picker picker => $"{picker.StyleId ?? names.FirstOrDefault(name => name.Value == picker).Name}: {picker.SelectedItem switch { null => "-", _ => picker.Items[picker.SelectedIndex] }}" +
+                Picker picker => $"{picker.StyleId}: {(picker.SelectedIndex < 0 ? "-" : picker.Items[picker.SelectedIndex])}" +
                                  $" ({string.Join(", ", picker.Items.Select((shown, index) => $"{index} {shown}"))})",
                 Button button => $"button: [{button.Text}]",
                 CollectionView list => Rows(list),
