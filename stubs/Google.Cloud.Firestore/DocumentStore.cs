@@ -29,12 +29,13 @@ internal sealed class DocumentStore
         }
     }
 
+    /// <summary>Snapshots share the stored fields: Set replaces a document's fields and never changes them.</summary>
     public IReadOnlyList<DocumentSnapshot> Documents(string collection)
     {
         lock (Gate)
         {
             return _collections.TryGetValue(collection, out var documents)
-                ? documents.Select(document => new DocumentSnapshot(document.Key, new Dictionary<string, object>(document.Value))).ToList()
+                ? documents.Select(document => new DocumentSnapshot(document.Key, document.Value)).ToList()
                 : [];
         }
     }
