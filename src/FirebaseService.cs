@@ -87,7 +87,7 @@ namespace PetRescueAPP
         { "address_input", addressInput ?? "" },
         { "manual_address", manualAddress ?? "" },
         { "formatted_address", formattedAddress ?? "" },
-        { "occurence_type ", "abandoned" },
+        { "occurence_type", "abandoned" },
         { "status", "active" }
     };
 
