@@ -1,9 +1,7 @@
-namespace __XamlGeneratedCode__;
+namespace PetRescueAPP.Resources.Styles;
 
 using System.ComponentModel;
-using System.CodeDom.Compiler;
 using Microsoft.Maui.Controls.Xaml;
-using Microsoft.Maui.Controls.Xaml.Diagnostics;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 [EditorBrowsable(EditorBrowsableState.Never)]
