@@ -47,13 +47,13 @@ namespace PetRescueAPP
 
             try
             {
-                System.Console.WriteLine("Buscando dados do Firestore...");
+                Console.WriteLine("Buscando dados do Firestore...");
 
-                string userFirebaseId = await PetRescueAPP.SessionManager.GetCurrentUserIdAsync();
-                int userSqlId = await PetRescueAPP.SessionManager.GetCurrentUserSqlIdAsync();
+                string userFirebaseId = await SessionManager.GetCurrentUserIdAsync();
+                int userSqlId = await SessionManager.GetCurrentUserSqlIdAsync();
                 string userSqlIdStr = userSqlId > 0 ? userSqlId.ToString() : null;
 
-                System.Console.WriteLine($"Filtrando ocorrências para o utilizador: ID={userFirebaseId}, SQLID={userSqlIdStr}");
+                Console.WriteLine($"Filtrando ocorrências para o utilizador: ID={userFirebaseId}, SQLID={userSqlIdStr}");
 
                 var firestore = FirebaseService.GetFirestore();
                 // O filtro usa o ID da BD SQL (Int), armazenado no campo 'utilizador' do documento.
@@ -67,7 +67,7 @@ namespace PetRescueAPP
                     query = query.StartAfter(lastLoadedDocument);
 
                 QuerySnapshot snapshot = await query.GetSnapshotAsync();
-                System.Console.WriteLine($"Total de documentos encontrados: {snapshot.Documents.Count}");
+                Console.WriteLine($"Total de documentos encontrados: {snapshot.Documents.Count}");
 
                 if (!isLoadMore)
                     Ocorrencias.Clear();
