@@ -3,7 +3,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
-using PetRescueAPP;
 
 namespace PetRescueAPP
 {
@@ -30,8 +29,7 @@ namespace PetRescueAPP
         
         private void OnCloseAppClicked(object sender, EventArgs e)
         {
-             // The session ends before the app quits, but the stored user name is kept, unlike the
-             // toolbar exit.
+             // The session, with the stored user name, ends before the app quits.
              SessionManager.EndSession();
             Application.Current.Quit();
         }
